@@ -1,0 +1,6 @@
+namespace AutoMate.Tasks
+{
+    public interface IPluginCoordinator
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace AutoMate.Tasks
+{
+    public class PluginCoordinator : IPluginCoordinator
+    {
+    }
+}
