@@ -7,12 +7,6 @@ using AutoMate.Constructs.v11;
 
 namespace AutoMate.Tasks.Serializers
 {
-    /// <summary>
-    /// AML3 is XML: the root element is the task, an optional MANAGEDTASKPROPERTIES child holds
-    /// its managed task properties, and every other child is a step. An encrypted task holds its
-    /// steps as one ENCRYPTED child: base64 of salt (16), nonce (12), tag (16) and AES-256-GCM
-    /// ciphertext, keyed by PBKDF2-HMAC-SHA256 of the password (10000 iterations).
-    /// </summary>
     public class AML3TaskSerializer : TaskSerializer, ITaskReader, ITaskWriter
     {
         private const string ManagedTaskPropertiesName = "MANAGEDTASKPROPERTIES";
