@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Runtime.CompilerServices;
 using AutoMate.Constructs.v11;
 using AutoMate.LegacySupport;
@@ -20,7 +21,15 @@ namespace AutoMate.Tests
         [Fact]
         public void ReadsManagedPropertiesAndStepsWithoutThem()
         {
+            string tempDir = Directory.CreateTempSubdirectory().FullName;
+            string oldTempDir = Environment.GetEnvironmentVariable("TMPDIR");
+            Environment.SetEnvironmentVariable("TMPDIR", tempDir);
+
             int code = Read("<TASK><MANAGEDTASKPROPERTIES AMLENCRYPTIONPASSWORD=\"kept\"/><STEP1/><STEP2/></TASK>", true, null, out var managedTask, out var steps, out var errorText);
+
+            Environment.SetEnvironmentVariable("TMPDIR", oldTempDir);
+            Assert.Empty(Directory.GetFileSystemEntries(tempDir));
+            Directory.Delete(tempDir);
 
             Assert.Equal(1, code);
             Assert.Equal("kept", managedTask.AMLEncryptionPassword);

@@ -127,6 +127,8 @@ namespace AutoMate.LegacySupport
                     Steps = sw.Serialize(t);
                 }
 
+                File.Delete(tempPath);
+
                 // Success is set only after serialization finishes; any earlier exception leaves
                 // Unknown or BadPassword.
                 retCode = AML3ReaderReturnCodes.Success;
