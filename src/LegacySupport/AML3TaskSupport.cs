@@ -71,7 +71,7 @@ namespace AutoMate.LegacySupport
 
                 using (ITaskReader sr = new AML3TaskSerializer())
                 {
-                    tmpTask = (Task)sr.Deserialize(AML3, _Pc);
+                    tmpTask = sr.Deserialize(AML3, _Pc);
                 }
 
                 //Note the use of Task.AMLIsEncrypted below.
@@ -95,8 +95,8 @@ namespace AutoMate.LegacySupport
                     {
                         // Decryption runs on its own copy of the task, so any exception it raises
                         // ends the read before steps are produced.
-                        tmpDecTask = ((TaskSerializer)sr).Deserialize(AML3, _Pc);
-                        ((TaskSerializer)sr).DecryptAML(tmpDecTask, Password, _Pc);
+                        tmpDecTask = sr.Deserialize(AML3, _Pc);
+                        sr.DecryptAML(tmpDecTask, Password, _Pc);
                     }
 
                     if (ManagedTask == null)
@@ -111,7 +111,7 @@ namespace AutoMate.LegacySupport
                 // returned in ManagedTask untouched.
                 using (ITaskReader sr = new AML3TaskSerializer())
                 {
-                    t = (Task)sr.Deserialize(AML3, _Pc);
+                    t = sr.Deserialize(AML3, _Pc);
                 }
 
                 t.RemoveManagedTaskProperties();
